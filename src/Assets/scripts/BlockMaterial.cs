@@ -1,0 +1,7 @@
+public enum BlockMaterial
+{
+	temple,
+	stone,
+	stoneBridge,
+	wood
+}

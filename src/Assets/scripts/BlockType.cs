@@ -1,0 +1,22 @@
+public enum BlockType
+{
+	road,
+	gap,
+	leftEdge,
+	rightEdge,
+	leftWoodFoot,
+	rightWoodFoot,
+	woodFoot,//中间的
+	stoneFoot,
+	head,
+	spinCut,
+	left,
+	right,
+	T,
+	templeToWood,
+	woodToTemple,
+	templeToStoneBridge,
+	stoneBridgeToTemple,
+	stoneArchway,
+	boxOnWood,
+}

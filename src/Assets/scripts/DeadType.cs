@@ -1,0 +1,12 @@
+public enum DeadType
+{
+	none,
+	stumble,
+	foot,
+	edge,
+	gapWater,
+	gapHit,
+	turnWater,
+	head,
+	cut,
+}

@@ -1,0 +1,9 @@
+public enum GameStatus
+{
+	ready,
+	running,
+	pause,
+	resume,
+	toOver,
+	over,
+}

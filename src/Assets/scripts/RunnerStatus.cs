@@ -1,0 +1,7 @@
+public enum RunnerStatus
+{
+	run,
+	jump,
+	slide,
+	dead,
+}
