@@ -682,7 +682,7 @@ public class RunnerController : MonoBehaviour {
 		}
 
 		if (type == BlockType.gap) {
-			if (material == BlockMaterial.timer_temple || material == BlockMaterial.stoneBridge || material == BlockMaterial.stone || material == BlockMaterial.wood) {
+			if (material == BlockMaterial.temple || material == BlockMaterial.stoneBridge || material == BlockMaterial.stone || material == BlockMaterial.wood) {
 				if (runnerStatus != RunnerStatus.jump) {
 					float toleranceEndLength = 3.6f;
 					if (material == BlockMaterial.stoneBridge) {

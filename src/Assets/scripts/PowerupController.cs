@@ -166,7 +166,7 @@ public class PowerupController : MonoBehaviour {
 			if (Time.time - invincibleStartTime > invincibleLastTime) {
 
 				Block block = runnerController.runnerBlock;
-				if (block.type == Block.BlockType.floor && (block.startLength + block.length 
+				if (block.type == BlockType.road && (block.startLength + block.length 
 				- runnerController.runnerMapLength) >= 7.5f) {
 
 					isInvincibleOn = false;
@@ -179,7 +179,7 @@ public class PowerupController : MonoBehaviour {
 
 	public void generate (Block block) {
 
-		if (block.type != Block.BlockType.floor ||
+		if (block.type != BlockType.road ||
 		    block.length < 15) {
 			return;
 		}
