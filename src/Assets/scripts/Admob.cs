@@ -49,6 +49,7 @@ public class Admob : MonoBehaviour
 		rewardVideolLoaded = false;
 		toReward = false;
 		AndroidAdMobController.Instance.LoadInterstitialAd ();
+		AndroidAdMobController.Instance.LoadRewardedVideo ();
 		if (interstisialShowTime == 0) {
 			interstisialShowTime = -interstisialShowTimePeriod;
 		}

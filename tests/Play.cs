@@ -1,0 +1,91 @@
+// Helpers: the game started and played as the example does it (Scenes, Program's commands), one test at a time.
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior (DisableTestParallelization = true)]
+
+public static class Play
+{
+	// a new start of the game on saved prefs that the test sets first
+	public static void newStart ()
+	{
+		Scenes.start ();
+	}
+
+	public static void clearPrefs ()
+	{
+		Player.reset ();
+		PlayerPrefs.DeleteAll ();
+		PlayerPrefs.Save ();
+	}
+
+	public static void wait (float seconds)
+	{
+		Program.frames ((int)(seconds * 60));
+	}
+
+	public static void click (string name)
+	{
+		Assert.True (Scenes.click (name), name + " is not on screen");
+		Program.frames (1);
+	}
+
+	public static void key (KeyCode key)
+	{
+		Program.command (new[] { "key", key.ToString () });
+	}
+
+	public static bool onScreen (string name) => Program.show ().Split ('\n').Any (line => line.Trim () == name || line.Trim ().StartsWith (name + ":"));
+
+	public static string text (string name) => Program.show ().Split ('\n').Select (line => line.Trim ()).First (line => line.StartsWith (name + ":")).Substring (name.Length + 1).Trim ();
+
+	public static MainMenu menu => Camera.main.GetComponent<MainMenu> ();
+
+	// the main menu after the camera's fly-in
+	public static void toMenu ()
+	{
+		newStart ();
+		wait (7);
+	}
+
+	public static GameObject runner => GameObject.FindGameObjectWithTag (Constants.Runner_tag);
+
+	public static RunnerController run => runner.GetComponent<RunnerController> ();
+
+	public static PowerupController powerup => runner.GetComponent<PowerupController> ();
+
+	public static TempleMap map => Camera.main.GetComponent<TempleMap> ();
+
+	// Play from the menu, then frames until the runner is on the map
+	public static void startRun ()
+	{
+		toMenu ();
+		click ("Play");
+		while (run.gameStatus != GameStatus.running) {
+			Program.frames (1);
+		}
+	}
+
+	// the blocks ahead made plain road, so that only what a test puts there can kill
+	public static void clearAhead ()
+	{
+		foreach (Block block in map.blocks.Values.Where (b => b.index > run.runnerBlock.index)) {
+			block.type = BlockType.road;
+		}
+	}
+
+	// the runner put on its block, made of the given type, that far into it, running straight along it
+	public static Block putOn (BlockType type, BlockMaterial material, int length, float into)
+	{
+		Block block = run.runnerBlock;
+		block.type = type;
+		block.material = material;
+		block.length = length;
+		run.runnerDirection = block.direction;
+		run.runnerMapLength = block.startLength + into;
+		runner.transform.position = block.origin + Helper.directionToOffset (block.direction) * ((into - 2.5f) / 5);
+		runner.transform.rotation = Helper.directionToRotate (block.direction);
+		return block;
+	}
+}
