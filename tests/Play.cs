@@ -10,6 +10,7 @@ public static class Play
 	// a new start of the game on saved prefs that the test sets first
 	public static void newStart ()
 	{
+		PlayerPrefs.Save ();
 		Scenes.start ();
 	}
 
@@ -31,9 +32,9 @@ public static class Play
 		Program.frames (1);
 	}
 
-	public static void key (KeyCode key)
+	public static void command (params string[] words)
 	{
-		Program.command (new[] { "key", key.ToString () });
+		Program.command (words);
 	}
 
 	public static bool onScreen (string name) => Program.show ().Split ('\n').Any (line => line.Trim () == name || line.Trim ().StartsWith (name + ":"));
