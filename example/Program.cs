@@ -113,7 +113,8 @@ public static class Program
 		GameObject runner = GameObject.FindGameObjectWithTag (Constants.Runner_tag);
 		RunnerController run = runner.GetComponent<RunnerController> ();
 		PowerupController powerup = runner.GetComponent<PowerupController> ();
-		screen.AppendLine ($"game: {run.gameStatus}, runner: {run.runnerStatus} {run.runnerDirection} at {runner.transform.position}, "
+		string model = runner.transform.Cast<Transform> ().FirstOrDefault ()?.gameObject.name;
+		screen.AppendLine ($"game: {run.gameStatus}, {model}: {run.runnerStatus} {run.runnerDirection} at {runner.transform.position}, "
 			+ $"distance: {(int)run.runnerMapLength} m, coins: {run.coinCount}, stumbles: {run.stumbleCount}"
 			+ (run.monster.activeSelf ? ", the monster behind" : "") + (run.deadType != DeadType.none ? ", dead by " + run.deadType : ""));
 		screen.AppendLine ("power-ups: magnet " + (powerup.isMagnetOn ? "on" : powerup.magnet.activeSelf ? "ahead at " + powerup.magnet.transform.position : "-")

@@ -1,4 +1,5 @@
 // Helpers: the game started and played as the example does it (Scenes, Program's commands), one test at a time.
+using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -68,25 +69,61 @@ public static class Play
 		}
 	}
 
-	// the blocks ahead made plain road, so that only what a test puts there can kill
+	// the traps ahead made plain road, so that only what a test puts there can kill
 	public static void clearAhead ()
 	{
-		foreach (Block block in map.blocks.Values.Where (b => b.index > run.runnerBlock.index)) {
+		foreach (Block block in map.blocks.Values.Where (b => b.index > run.runnerBlock.index && !Helper.isTurnBlock (b.type))) {
 			block.type = BlockType.road;
 		}
 	}
 
-	// the runner put on its block, made of the given type, that far into it, running straight along it
+	// the map's coins gone, so that only a test's own coins count
+	public static void noCoins ()
+	{
+		foreach (GameObject coin in map.blocks.Values.SelectMany (b => b.coins)) {
+			UnityEngine.Object.Destroy (coin);
+		}
+		Program.frames (1);
+	}
+
+	// the runner kept alive by the invincible power-up, as long as the test needs
+	public static void invincible (bool on)
+	{
+		powerup.isInvincibleOn = on;
+		powerup.invincibleStartTime = Time.time + (on ? 1000 : 0);
+	}
+
+	// frames, with the runner invincible, until the map has a block ahead that the test needs
+	public static Block findAhead (Func<Block, bool> wanted)
+	{
+		invincible (true);
+		Block found = null;
+		while (found == null) {
+			Program.frames (1);
+			found = map.blocks.Values.FirstOrDefault (b => b.index > run.runnerBlock.index + 1 && wanted (b));
+		}
+		invincible (false);
+		return found;
+	}
+
+	// the runner put on the block, that far into it, running straight along it
+	public static Block putOn (Block block, float into)
+	{
+		run.runnerBlock = block;
+		run.runnerDirection = block.direction;
+		run.runnerMapLength = block.startLength + into;
+		runner.transform.position = block.origin + Helper.directionToOffset (block.direction) * ((into - 2.5f) / 5);
+		runner.transform.rotation = Helper.directionToRotate (block.direction);
+		return block;
+	}
+
+	// the runner's own block made of the given type, the runner that far into it
 	public static Block putOn (BlockType type, BlockMaterial material, int length, float into)
 	{
 		Block block = run.runnerBlock;
 		block.type = type;
 		block.material = material;
 		block.length = length;
-		run.runnerDirection = block.direction;
-		run.runnerMapLength = block.startLength + into;
-		runner.transform.position = block.origin + Helper.directionToOffset (block.direction) * ((into - 2.5f) / 5);
-		runner.transform.rotation = Helper.directionToRotate (block.direction);
-		return block;
+		return putOn (block, into);
 	}
 }
