@@ -108,13 +108,7 @@ public class AndroidAdMobController : SA.Common.Pattern.Singleton<AndroidAdMobCo
 	}
 
 	// a test's own calls: what the ad network would raise
-	public void raiseInterstitialLoaded () => OnInterstitialLoaded?.Invoke ();
-
-	public void raiseInterstitialOpened () => OnInterstitialOpened?.Invoke ();
-
 	public void raiseRewardedVideoLoaded () => OnRewardedVideoLoaded?.Invoke ();
-
-	public void raiseRewardedVideoAdOpened () => OnRewardedVideoAdOpened?.Invoke ();
 
 	public void raiseRewarded (string item, int count) => OnRewarded?.Invoke (item, count);
 }

@@ -18,9 +18,7 @@ namespace UnityEngine
 	{
 		Began,
 		Moved,
-		Stationary,
 		Ended,
-		Canceled,
 	}
 
 	public struct Touch

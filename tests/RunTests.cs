@@ -133,13 +133,22 @@ public class RunTests
 		Assert.Equal ("" + (coins + 1), Play.text ("coinText"));
 	}
 
-	// a long road of the test's own beside the runner, kept out of the map's count
-	static Block powerupRoad ()
+	// the power-up made on a long road of the test's own beside the runner (kept out of the map's count),
+	// picked up by a jump, then the runner put back on the map's block
+	static void pickUp (GameObject shown)
 	{
 		Block road = new Block (BlockMaterial.temple, BlockType.road, Play.run.runnerDirection, Play.runner.transform.position, 0) { length = 15 };
 		Block.currentIndex--;
 		road.index = Play.run.runnerBlock.index;
-		return road;
+		while (!shown.activeSelf) {
+			road.startLength += 2000;
+			Play.powerup.generate (road);
+		}
+		Play.putOn (road, 2.5f);
+		Play.command ("key", "UpArrow");
+		Play.wait (0.6f);
+		Assert.False (shown.activeSelf);
+		Play.putOn (Play.map.blocks [road.index], 2.5f);
 	}
 
 	[Fact]
@@ -148,19 +157,9 @@ public class RunTests
 		PlayerPrefs.SetInt ("magnetLevel", 1);
 		Play.startRun ();
 		Play.clearAhead ();
-		Block road = powerupRoad ();
-		while (!Play.powerup.magnet.activeSelf) {
-			road.startLength += 2000;
-			Play.powerup.generate (road);
-		}
-		Play.putOn (road, 2.5f);
-		Play.command ("key", "UpArrow");
-		Play.wait (0.6f);
+		pickUp (Play.powerup.magnet);
 		Assert.True (Play.powerup.isMagnetOn);
-		Assert.False (Play.powerup.magnet.activeSelf);
 		Play.noCoins ();
-		Play.putOn (Play.map.blocks [road.index], 2.5f);
-		Play.clearAhead ();
 		int coins = Play.run.coinCount;
 		Vector3 aside = Helper.directionToTilt (Play.run.runnerDirection) * 6;
 		((GameObject)Object.Instantiate (Play.map.coin, Play.runner.transform.position + aside + Vector3.up, Quaternion.Euler (0, 0, 0))).AddComponent<CoinController> ();
@@ -177,17 +176,9 @@ public class RunTests
 	public void invincibleShowsTheForceFieldCannotDieAndTurnsByItself ()
 	{
 		Play.startRun ();
-		Block road = powerupRoad ();
-		while (!Play.powerup.invincible.activeSelf) {
-			road.startLength += 2000;
-			Play.powerup.generate (road);
-		}
-		Play.putOn (road, 2.5f);
-		Play.command ("key", "UpArrow");
-		Play.wait (0.6f);
+		pickUp (Play.powerup.invincible);
 		Assert.True (Play.powerup.isInvincibleOn);
 		Assert.True (Play.runner.GetComponent<ForceField3Y3> ().isOn);
-		Play.putOn (Play.map.blocks [road.index], 2.5f);
 		Play.putOn (BlockType.gap, BlockMaterial.temple, 15, 6);
 		Play.wait (0.1f);
 		Assert.Equal (GameStatus.running, Play.run.gameStatus);
