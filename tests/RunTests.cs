@@ -218,17 +218,15 @@ public class RunTests
 	}
 
 	[Theory]
-	[InlineData (BlockType.leftEdge, -1, "Z")]
-	[InlineData (BlockType.rightEdge, 1, "X")]
-	public void anEdgeKillsUnlessTheRunnerMovesAside (BlockType type, float side, string key)
+	[InlineData (BlockType.leftEdge, "Z")]
+	[InlineData (BlockType.rightEdge, "X")]
+	public void anEdgeKillsUnlessTheRunnerMovesAside (BlockType type, string key)
 	{
 		Play.startRun ();
 		Play.clearAhead ();
 		Play.putOn (type, BlockMaterial.temple, 25, 1);
-		Play.command ("key", key, "0.5");
-		Play.putOn (type, BlockMaterial.temple, 25, 12);
-		Play.runner.transform.position += Helper.directionToTilt (Play.run.runnerDirection) * side;
-		Play.wait (0.05f);
+		Play.command ("key", key, "0.6");
+		Assert.True (Play.run.runnerMapLength > Play.run.runnerBlock.startLength + 6);
 		Assert.Equal (GameStatus.running, Play.run.gameStatus);
 
 		Play.startRun ();
@@ -242,12 +240,12 @@ public class RunTests
 	{
 		Play.startRun ();
 		Play.clearAhead ();
-		Play.putOn (BlockType.leftWoodFoot, BlockMaterial.temple, 5, 2.5f);
-		Play.runner.transform.position += Helper.directionToTilt (Play.run.runnerDirection);
-		Play.wait (0.02f);
+		Play.putOn (BlockType.leftWoodFoot, BlockMaterial.temple, 5, 0.5f);
+		Play.command ("key", "X", "0.25");
+		Assert.True (Play.run.runnerMapLength > Play.run.runnerBlock.startLength + 3);
 		Assert.Equal (0, Play.run.stumbleCount);
 		Play.putOn (BlockType.leftWoodFoot, BlockMaterial.temple, 5, 2.5f);
-		Play.wait (0.02f);
+		Play.wait (0.05f);
 		Assert.Equal (1, Play.run.stumbleCount);
 		Assert.Equal (GameStatus.running, Play.run.gameStatus);
 	}
