@@ -8,7 +8,7 @@ namespace UnityEngine
 {
 	public static class PlayerPrefs
 	{
-		public const string file = "PlayerPrefs.txt";
+		const string file = "PlayerPrefs.txt";
 		static Dictionary<string, string> values;
 
 		static Dictionary<string, string> all {
@@ -44,11 +44,6 @@ namespace UnityEngine
 		public static void SetString (string key, string value)
 		{
 			all [key] = value;
-		}
-
-		public static void DeleteAll ()
-		{
-			all.Clear ();
 		}
 
 		public static void Save ()

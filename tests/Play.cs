@@ -1,5 +1,6 @@
 // Helpers: the game started and played as the example does it (Scenes, Program's commands), one test at a time.
 using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -15,11 +16,11 @@ public static class Play
 		Scenes.start ();
 	}
 
+	// no saved prefs: the stand-in's file gone and its memory with it
 	public static void clearPrefs ()
 	{
+		File.Delete ("PlayerPrefs.txt");
 		Player.reset ();
-		PlayerPrefs.DeleteAll ();
-		PlayerPrefs.Save ();
 	}
 
 	public static void wait (float seconds)

@@ -87,16 +87,22 @@ public class RunTests
 		Assert.Equal (t.index + 1, Play.run.runnerBlock.index);
 	}
 
-	[Fact]
-	public void aTurnWhereThereIsNoneStumblesAndASecondKills ()
+	// a turn asked for on a long straight road: the runner stumbles
+	static void stumble (string key)
 	{
 		Play.startRun ();
-		Play.putOn (BlockType.road, BlockMaterial.temple, 50, 2.5f);
+		Play.putOn (BlockType.road, BlockMaterial.temple, 200, 2.5f);
 		Play.clearAhead ();
-		Play.command ("key", "LeftArrow");
+		Play.command ("key", key);
 		Play.wait (0.05f);
 		Assert.Equal (1, Play.run.stumbleCount);
 		Assert.True (Play.run.monster.activeSelf);
+	}
+
+	[Fact]
+	public void aTurnWhereThereIsNoneStumblesAndASecondKills ()
+	{
+		stumble ("LeftArrow");
 		Play.wait (0.6f);
 		Play.command ("key", "RightArrow");
 		Play.wait (0.1f);
@@ -108,12 +114,7 @@ public class RunTests
 	[Fact]
 	public void aStumbleWearsOff ()
 	{
-		Play.startRun ();
-		Play.putOn (BlockType.road, BlockMaterial.temple, 200, 2.5f);
-		Play.clearAhead ();
-		Play.command ("key", "RightArrow");
-		Play.wait (0.05f);
-		Assert.Equal (1, Play.run.stumbleCount);
+		stumble ("RightArrow");
 		Play.wait (6.1f);
 		Assert.Equal (0, Play.run.stumbleCount);
 		Assert.False (Play.run.monster.activeSelf);
