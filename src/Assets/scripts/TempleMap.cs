@@ -198,6 +198,7 @@ public class TempleMap : MonoBehaviour {
 			}
 			
 			materialLength = 0;
+			materialChangeLength = 0;
 			currentType = BlockType.road;
 		}
 	}
@@ -215,14 +216,17 @@ public class TempleMap : MonoBehaviour {
 			block = generateTempleTurn(currentPosition, currentDirection);
 			
 			straightLength = 0;
+			straightChangeLength = 0;
 		} else {
 			block = generateTempleStraightTrap(currentPosition, currentDirection);
 
 			straightLength += block.length;
 		}
 
-		createCoins(block);
-		createDecoration(block);
+		if (!stopForT) {
+			createCoins(block);
+			createDecoration(block);
+		}
 		endBlockIndex = block.index;
 		materialLength += block.length;
 		
@@ -278,6 +282,7 @@ public class TempleMap : MonoBehaviour {
 			block = generateWoodTurn(currentPosition, currentDirection);
 			
 			straightLength = 0;
+			straightChangeLength = 0;
 		} else {
 			if (random.NextDouble() < 0.5f) {
 				block = generateWoodGap(currentPosition, currentDirection);
@@ -288,8 +293,10 @@ public class TempleMap : MonoBehaviour {
 			straightLength += block.length;
 		}
 		
-		createCoins(block);
-		createDecoration(block);
+		if (!stopForT) {
+			createCoins(block);
+			createDecoration(block);
+		}
 		endBlockIndex = block.index;
 		materialLength += block.length;
 
@@ -327,8 +334,11 @@ public class TempleMap : MonoBehaviour {
 			block = generateStoneBridgeTrun(currentPosition, currentDirection);
 			
 			straightLength = 0;
+			straightChangeLength = 0;
 
-			createDecoration(block);
+			if (!stopForT) {
+				createDecoration(block);
+			}
 		} else {
 			block = generateStoneBridgeGap(currentPosition, currentDirection);
 			
