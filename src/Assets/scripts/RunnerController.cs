@@ -202,11 +202,11 @@ public class RunnerController : MonoBehaviour {
 		}
 
 		if (powerupController.isInvincibleOn) {
+			float normalSpeed = runnerSpeed;
 			runnerSpeed = runnerSpeedMax + 2f;
-			if (Time.time - powerupController.invincibleStartTime < powerupController.invincibleLastTime && 
-				Time.time - powerupController.invincibleStartTime > powerupController.invincibleLastTime - 1.2f) {
+			if (Time.time - powerupController.invincibleStartTime > powerupController.invincibleLastTime - 1.2f) {
 				float t = 1f - (powerupController.invincibleStartTime + powerupController.invincibleLastTime - Time.time) / 1.2f;
-				runnerSpeed = runnerSpeedInit + (runnerSpeedMax - runnerSpeedInit) * t;
+				runnerSpeed = Mathf.Lerp (runnerSpeedMax + 2f, normalSpeed, t);
 			}
 		}
 
