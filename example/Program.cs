@@ -10,6 +10,7 @@ using UnityEngine.UI;
 public static class Program
 {
 	static readonly Vector2 screenCentre = new Vector2 (640, 360);
+	const string usage = "commands: wait SECONDS, click NAME, key NAME [SECONDS], swipe left|right|up|down, tilt X, show\n";
 
 	public static void Main ()
 	{
@@ -29,7 +30,11 @@ public static class Program
 		string argument = words.Length > 1 ? words [1] : "";
 		switch (words [0]) {
 		case "wait":
-			frames (seconds (argument));
+			int? count = seconds (argument);
+			if (count == null) {
+				return usage;
+			}
+			frames (count.Value);
 			return "";
 		case "click":
 			if (!Scenes.click (argument)) {
@@ -41,8 +46,12 @@ public static class Program
 			if (!Enum.TryParse (argument, out KeyCode key)) {
 				return "no key " + argument + "\n";
 			}
+			int? held = words.Length > 2 ? seconds (words [2]) : 1;
+			if (held == null) {
+				return usage;
+			}
 			Input.pressKey (key);
-			frames (Math.Max (1, words.Length > 2 ? seconds (words [2]) : 1));
+			frames (Math.Max (1, held.Value));
 			Input.releaseKey (key);
 			return "";
 		case "swipe":
@@ -64,12 +73,15 @@ public static class Program
 			frames (1);
 			return "";
 		case "tilt":
-			Input.acceleration = new Vector3 (float.Parse (argument, CultureInfo.InvariantCulture), 0, 0);
+			if (!float.TryParse (argument, CultureInfo.InvariantCulture, out float x)) {
+				return usage;
+			}
+			Input.acceleration = new Vector3 (x, 0, 0);
 			return "";
 		case "show":
 			return show ();
 		default:
-			return "commands: wait SECONDS, click NAME, key NAME [SECONDS], swipe left|right|up|down, tilt X, show\n";
+			return usage;
 		}
 	}
 
@@ -80,7 +92,8 @@ public static class Program
 		}
 	}
 
-	static int seconds (string value) => (int)Math.Round (double.Parse (value, CultureInfo.InvariantCulture) * 60);
+	// frames in that many seconds, or null where it is no number
+	static int? seconds (string value) => double.TryParse (value, CultureInfo.InvariantCulture, out double s) ? (int)Math.Round (s * 60) : null;
 
 	// the screen: the scene, each UI object on it with its text, and in Run the state of the run
 	public static string show ()
