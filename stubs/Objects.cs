@@ -11,12 +11,12 @@ namespace UnityEngine
 		internal bool destroyed;
 		public string name;
 
-		public static Object Instantiate (Object original, Vector3 position, Quaternion rotation)
+		public static T Instantiate<T> (T original, Vector3 position, Quaternion rotation) where T : Object
 		{
-			GameObject clone = ((GameObject)original).clone (null);
+			GameObject clone = (original as GameObject).clone (null);
 			clone.transform.position = position;
 			clone.transform.rotation = rotation;
-			return clone;
+			return clone as T;
 		}
 
 		public static void Destroy (Object obj)

@@ -128,7 +128,7 @@ public class RunTests
 		int coins = Play.run.coinCount;
 		Play.putOn (BlockType.road, BlockMaterial.temple, 50, 2.5f);
 		Vector3 ahead = Helper.directionToOffset (Play.run.runnerDirection) / 2;
-		((GameObject)Object.Instantiate (Play.map.coin, Play.runner.transform.position + ahead * 2 + Vector3.up, Quaternion.Euler (0, 0, 0))).AddComponent<CoinController> ();
+		Object.Instantiate (Play.map.coin, Play.runner.transform.position + ahead * 2 + Vector3.up, Quaternion.Euler (0, 0, 0)).AddComponent<CoinController> ();
 		Play.wait (0.5f);
 		Assert.Equal (coins + 1, Play.run.coinCount);
 		Assert.Equal ("" + (coins + 1), Play.text ("coinText"));
@@ -163,7 +163,7 @@ public class RunTests
 		Play.noCoins ();
 		int coins = Play.run.coinCount;
 		Vector3 aside = Helper.directionToTilt (Play.run.runnerDirection) * 6;
-		((GameObject)Object.Instantiate (Play.map.coin, Play.runner.transform.position + aside + Vector3.up, Quaternion.Euler (0, 0, 0))).AddComponent<CoinController> ();
+		Object.Instantiate (Play.map.coin, Play.runner.transform.position + aside + Vector3.up, Quaternion.Euler (0, 0, 0)).AddComponent<CoinController> ();
 		Play.wait (0.5f);
 		Assert.Equal (coins + 2, Play.run.coinCount);
 		Play.invincible (true);

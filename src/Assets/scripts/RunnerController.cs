@@ -72,7 +72,7 @@ public class RunnerController : MonoBehaviour {
 	}
 
 	void initRunner() {
-		GameObject runnerClone = Instantiate (runners[MainMenu.globalRunnerIndex],Vector3.forward * -26f, Quaternion.Euler(Vector3.zero)) as GameObject;
+		GameObject runnerClone = Instantiate (runners[MainMenu.globalRunnerIndex],Vector3.forward * -26f, Quaternion.Euler(Vector3.zero));
 		runnerClone.transform.parent = runner.transform;
 		runnerAnimator = runnerClone.GetComponent<Animator> ();
 		runnerAnimator.speed = 2f;

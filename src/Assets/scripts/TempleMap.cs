@@ -435,7 +435,7 @@ public class TempleMap : MonoBehaviour {
 			int coinTotal = block.length / 5 * 3;
 			for (int i = 0; i < coinTotal; i++) {
 				GameObject coinObj = Instantiate(coin, coinPosition + Vector3.up + tilt, 
-				                                 Helper.directionToRotate(direction)) as GameObject;
+				                                 Helper.directionToRotate(direction));
 				coinObj.AddComponent<CoinController>();
 				
 				block.coins.Add(coinObj);
@@ -532,7 +532,7 @@ public class TempleMap : MonoBehaviour {
 				Vector3 gatePosition = block.origin + position * (float)(5 + random.NextDouble());
 				gatePosition.y = 0;
 				
-				GameObject gate = Instantiate(ruin01_temleGate, gatePosition, Helper.decoRotation(block.direction)) as GameObject;
+				GameObject gate = Instantiate(ruin01_temleGate, gatePosition, Helper.decoRotation(block.direction));
 				gate.transform.localScale = Vector3.one * 1.5f;
 				block.decos.Add(gate);
 			}
@@ -611,7 +611,7 @@ public class TempleMap : MonoBehaviour {
 	private void randomDecoration(Block block, Vector3 position) {
 		position.y = -5;
 		GameObject deco = Instantiate(allDecos[random.Next(0, allDecos.Length)], position, 
-		                              Helper.decoRotation(block.direction)) as GameObject;
+		                              Helper.decoRotation(block.direction));
 		
 		deco.transform.localScale = Vector3.one * (float)(1 + random.NextDouble());
 		
@@ -754,7 +754,7 @@ public class TempleMap : MonoBehaviour {
 
 			GameObject trap = Instantiate(trap_templeBlock, 
 			                              currentPosition, 
-			                              Helper.directionToRotate(direction)) as GameObject;
+			                              Helper.directionToRotate(direction));
 			block.cells.Add(trap);
 			
 			createCell(block, road_temple, currentPosition, direction);
@@ -766,7 +766,7 @@ public class TempleMap : MonoBehaviour {
 			
 			GameObject trap = Instantiate(trap_woodFootHalf,
 			                              currentPosition + offset,
-			                              Helper.directionToRotate(Helper.oppositeDirection(direction))) as GameObject;
+			                              Helper.directionToRotate(Helper.oppositeDirection(direction)));
 			block.cells.Add(trap);
 			
 			createCell(block, road_temple, currentPosition, direction);
@@ -778,7 +778,7 @@ public class TempleMap : MonoBehaviour {
 			
 			GameObject trap = Instantiate(trap_woodFootHalf,
 			                              currentPosition + offset,
-			                              Helper.directionToRotate(direction)) as GameObject;
+			                              Helper.directionToRotate(direction));
 			block.cells.Add(trap);
 			
 			createCell(block, road_temple, currentPosition, direction);
@@ -790,12 +790,12 @@ public class TempleMap : MonoBehaviour {
 			if (random.NextDouble() < 0.5) {
 				GameObject trap = Instantiate(trap_woodFoot,
 				                              currentPosition + offset,
-				                              Helper.directionToRotate(direction)) as GameObject;
+				                              Helper.directionToRotate(direction));
 				block.cells.Add(trap);
 			} else {
 				GameObject trap = Instantiate(trap_woodFoot,
 				                              currentPosition - offset /1.2f,
-				                              Helper.directionToRotate(Helper.oppositeDirection(direction))) as GameObject;
+				                              Helper.directionToRotate(Helper.oppositeDirection(direction)));
 				block.cells.Add(trap);
 			}
 				
@@ -810,7 +810,7 @@ public class TempleMap : MonoBehaviour {
 		
 		GameObject trap = Instantiate(trap_woodHead,
 		                              currentPosition,
-		                              Helper.directionToRotate(Helper.oppositeDirection(direction))) as GameObject;
+		                              Helper.directionToRotate(Helper.oppositeDirection(direction)));
 		block.cells.Add(trap);
 		
 		createCell(block, road_temple, currentPosition, direction);
@@ -824,7 +824,7 @@ public class TempleMap : MonoBehaviour {
 			
 		GameObject trap = Instantiate(trap_cutterV,
 		                              currentPosition + new Vector3(0, -0.5f, 0),
-		                              Helper.directionToRotate(direction)) as GameObject;
+		                              Helper.directionToRotate(direction));
 		trap.AddComponent<CutterRotate>();
 		block.cells.Add(trap);
 		
@@ -855,7 +855,7 @@ public class TempleMap : MonoBehaviour {
 			
 			GameObject turnT = Instantiate(road_templeT,
 			                               currentPosition,
-			                               Helper.directionToRotate(direction)) as GameObject;
+			                               Helper.directionToRotate(direction));
 			block.cells.Add(turnT);
 			
 			createDecoration(block);
@@ -942,7 +942,7 @@ public class TempleMap : MonoBehaviour {
 				+ new Vector3(0,-2,0) / 2 + Vector3.up * stoneWoodY;
 			GameObject wood = Instantiate(woodPile,
 			                              currentPosition + distance,
-			                              Helper.directionToRotate(direction)) as GameObject;
+			                              Helper.directionToRotate(direction));
 
 			block.cells.Add(wood);
 			createCell(block, road_woodTurnT, currentPosition, direction);
@@ -955,7 +955,7 @@ public class TempleMap : MonoBehaviour {
 				+ new Vector3(0,-2,0) / 2 + Vector3.up * stoneWoodY;
 			GameObject wood = Instantiate(woodPile,
 			                              currentPosition + distance,
-			                              Helper.directionToRotate(direction)) as GameObject;
+			                              Helper.directionToRotate(direction));
 			
 			block.cells.Add(wood);
 			createCell(block, road_woodTurnT, currentPosition, direction);
@@ -966,7 +966,7 @@ public class TempleMap : MonoBehaviour {
 
 			GameObject turnT = Instantiate(road_woodTurnT, 
 			                               currentPosition + Vector3.up * stoneWoodY,
-			                               Helper.directionToRotate(direction)) as GameObject;
+			                               Helper.directionToRotate(direction));
 			block.cells.Add(turnT);
 
 			createDecoration(block);
@@ -1048,7 +1048,7 @@ public class TempleMap : MonoBehaviour {
 		
 		GameObject trap = Instantiate(trap_box,
 		                              currentPosition - Vector3.up * 3.2f,
-		                              Quaternion.Euler(0f, 60f, 0f)) as GameObject;
+		                              Quaternion.Euler(0f, 60f, 0f));
 		trap.transform.localScale = Vector3.one * 2.5f;
 		block.cells.Add(trap);
 			
@@ -1117,7 +1117,7 @@ public class TempleMap : MonoBehaviour {
 		
 		GameObject trap = Instantiate(trap_archway,
 		                              currentPosition - Vector3.up * 6,
-		                              Helper.directionToRotate(block.direction)) as GameObject;
+		                              Helper.directionToRotate(block.direction));
 		trap.transform.localScale = new Vector3(4.5f, 4.5f, 4.5f);
 		block.cells.Add(trap);
 		
@@ -1193,7 +1193,7 @@ public class TempleMap : MonoBehaviour {
 			
 			GameObject turnCell = Instantiate(road_bridgeT,
 			                                  currentPosition + Vector3.up * stoneWoodY,
-			                                  Helper.directionToRotate(direction)) as GameObject;
+			                                  Helper.directionToRotate(direction));
 			block.cells.Add(turnCell);
 			createDecoration(block);
 			
@@ -1325,10 +1325,10 @@ public class TempleMap : MonoBehaviour {
 			GameObject test;
 			if (rotate == 180) {
 				test = Instantiate(model, currentPosition + distance, 
-				                   Helper.directionToRotate(Helper.oppositeDirection(direction))) as GameObject;
+				                   Helper.directionToRotate(Helper.oppositeDirection(direction)));
 			} else {
 				test = Instantiate(model, currentPosition + distance, 
-				                   Helper.directionToRotate(direction)) as GameObject;
+				                   Helper.directionToRotate(direction));
 			}
 			
 			b.cells.Add(test);
