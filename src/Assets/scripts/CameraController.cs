@@ -31,33 +31,33 @@ public class CameraController : MonoBehaviour
 	public void smoothFollow (Camera camera, Transform target, Vector3 damping, RunnerStatus runnerStatus, float runnerTime)
 	{
 		float initDist = 10;
-		float slideHeight = 5;
+		float height = 5;
 		float growStart = 1;//second
 		float distance = initDist;
-		float height = 2;
-		float heightDamping = 6;
+		float heightDamping = 2;
+		float rotationDamping = 6;
 		if (!target) {
 			return;
 		}
 		if (damping.x != 0) {
-			height = damping.x;
-			heightDamping = damping.y;
+			heightDamping = damping.x;
+			rotationDamping = damping.y;
 			growStart = damping.z;
 			distance = (new Vector2 (camera.transform.position.x, camera.transform.position.z) - new Vector2 (target.transform.position.x, target.transform.position.z)).magnitude;
 			distance = Mathf.Lerp (distance, initDist, growStart * (runnerTime - 1.5f));
 		}
 
 		if (runnerStatus == RunnerStatus.slide) {
-			slideHeight = 2;
+			height = 2;
 		}
 		//get y target
 		float wantedAngle = target.eulerAngles.y;
-		float wantedHeight = target.position.y + slideHeight;
+		float wantedHeight = target.position.y + height;
 		float currentAngle = camera.transform.eulerAngles.y;
 		float currentHeight = camera.transform.position.y;
 		// Damp the rotation around the y-axis
-		currentAngle = Mathf.LerpAngle (currentAngle, wantedAngle, heightDamping * Time.deltaTime);
-		currentHeight = Mathf.Lerp (currentHeight, wantedHeight, height * Time.deltaTime);
+		currentAngle = Mathf.LerpAngle (currentAngle, wantedAngle, rotationDamping * Time.deltaTime);
+		currentHeight = Mathf.Lerp (currentHeight, wantedHeight, heightDamping * Time.deltaTime);
 		Quaternion currentRotation = Quaternion.Euler (0, currentAngle, 0);
 		// Set the position of the camera on the x-z plane to:
 		// distance meters behind the target
