@@ -149,21 +149,21 @@ public class RunnerController : MonoBehaviour {
 	void updateReady () {
 		runnerTime += Time.deltaTime;
 
-		Vector3 colse = Helper.directionToOffset (runnerDirection) / 5f * runnerSpeed * Time.deltaTime;
-		runner.transform.position = runner.transform.position + colse;
+		Vector3 step = Helper.directionToOffset (runnerDirection) / 5f * runnerSpeed * Time.deltaTime;
+		runner.transform.position = runner.transform.position + step;
 
 		if (runnerTime < 1f) {
-			monster.transform.position = monster.transform.position + colse - colse/10f;
+			monster.transform.position = monster.transform.position + step - step/10f;
 			Camera.main.transform.position = new Vector3 (Camera.main.transform.position.x, Camera.main.transform.position.y, runner.transform.position.z);
 			Camera.main.transform.LookAt (runner.transform);
 
 			target.transform.position = runner.transform.position;
 		} else if (runnerTime >= 1f && runnerTime < 1.5f) {
-			monster.transform.position = monster.transform.position + colse - colse/10f;
+			monster.transform.position = monster.transform.position + step - step/10f;
 			target.transform.position = Vector3.Lerp (runner.transform.position, runner.transform.position + Helper.directionToOffset (runnerDirection) * 1.2f, (runnerTime - 1f) / 0.5f);
 			Camera.main.transform.LookAt (target.transform);
 		} else {
-			monster.transform.position = monster.transform.position + colse - colse/6f;
+			monster.transform.position = monster.transform.position + step - step/6f;
 			target.transform.position = runner.transform.position + Helper.directionToOffset (runnerDirection) * 1.2f;
 			target.transform.rotation = runner.transform.rotation;
 
@@ -248,40 +248,40 @@ public class RunnerController : MonoBehaviour {
 			tolerateDistance = 0.2f;
 		}
 
-		float gd = 0.08f;
-		float ts = 0.2f;
+		float centerTolerance = 0.08f;
+		float tiltSpeed = 0.2f;
 
-		Vector3 dt = Helper.directionToTilt (runnerDirection);
-		Block cb = runnerBlock;
+		Vector3 tiltDirection = Helper.directionToTilt (runnerDirection);
+		Block centerBlock = runnerBlock;
 		if (runnerBlock.type == BlockType.left || 
 			runnerBlock.type == BlockType.right || 
 			runnerBlock.type == BlockType.T) {
 			if (runnerDirection != runnerBlock.direction) {
-				cb = templeMap.blocks [runnerBlock.index + 1];
+				centerBlock = templeMap.blocks [runnerBlock.index + 1];
 			}
 		}
 
 		if (Mathf.Abs(tilt) <= 0.09) {
 			if (runnerDirection == BlockDirection.north || runnerDirection == BlockDirection.south) {
-				if (Mathf.Abs (runner.transform.position.x - cb.origin.x) <= gd) {
+				if (Mathf.Abs (runner.transform.position.x - centerBlock.origin.x) <= centerTolerance) {
 					return;
 				}
-				float delta = cb.origin.x > runner.transform.position.x ? 0.05f : -0.05f;
+				float delta = centerBlock.origin.x > runner.transform.position.x ? 0.05f : -0.05f;
 				runner.transform.position = new Vector3 (runner.transform.position.x + delta, runner.transform.position.y, runner.transform.position.z);
 			} else if (runnerDirection == BlockDirection.east || runnerDirection == BlockDirection.west) {
-				if (Mathf.Abs (runner.transform.position.z - cb.origin.z) <= gd) {
+				if (Mathf.Abs (runner.transform.position.z - centerBlock.origin.z) <= centerTolerance) {
 					return;
 				}
-				float delta = cb.origin.z > runner.transform.position.z ? 0.05f : -0.05f;
+				float delta = centerBlock.origin.z > runner.transform.position.z ? 0.05f : -0.05f;
 				runner.transform.position = new Vector3 (runner.transform.position.x, runner.transform.position.y, runner.transform.position.z + delta);
 			}
 		} else {
-			Vector3 delta = dt * ts * tilt;
+			Vector3 delta = tiltDirection * tiltSpeed * tilt;
 			Vector3 newPosition = runner.transform.position + delta;
 
 			if (runnerDirection == BlockDirection.north || runnerDirection == BlockDirection.south) {
-				if (Mathf.Abs (runner.transform.position.x - cb.origin.x) >= tolerateDistance) {
-					if (Mathf.Abs (newPosition.x - cb.origin.x) < Mathf.Abs (runner.transform.position.x - cb.origin.x)) {
+				if (Mathf.Abs (runner.transform.position.x - centerBlock.origin.x) >= tolerateDistance) {
+					if (Mathf.Abs (newPosition.x - centerBlock.origin.x) < Mathf.Abs (runner.transform.position.x - centerBlock.origin.x)) {
 						runner.transform.position = newPosition;							
 					} else {
 						return;
@@ -290,8 +290,8 @@ public class RunnerController : MonoBehaviour {
 					runner.transform.position = newPosition;
 				}
 			} else if (runnerDirection == BlockDirection.east || runnerDirection == BlockDirection.west) {
-				if (Mathf.Abs (runner.transform.position.z - cb.origin.z) >= tolerateDistance) {
-					if (Mathf.Abs (newPosition.z - cb.origin.z) < Mathf.Abs (runner.transform.position.z - cb.origin.z)) {
+				if (Mathf.Abs (runner.transform.position.z - centerBlock.origin.z) >= tolerateDistance) {
+					if (Mathf.Abs (newPosition.z - centerBlock.origin.z) < Mathf.Abs (runner.transform.position.z - centerBlock.origin.z)) {
 						runner.transform.position = newPosition;	
 					} else {
 						return;
