@@ -327,11 +327,11 @@ public class TempleMap : MonoBehaviour {
 			
 			straightLength += block.length;
 
-			block = generateStoneSubRaod();
+			block = generateStoneSubRoad();
 			materialLength += block.length * 4;
 		} else if (currentType == BlockType.left || 
 		           currentType == BlockType.right || currentType == BlockType.T) {
-			block = generateStoneBridgeTrun(currentPosition, currentDirection);
+			block = generateStoneBridgeTurn(currentPosition, currentDirection);
 			
 			straightLength = 0;
 			straightChangeLength = 0;
@@ -1109,7 +1109,7 @@ public class TempleMap : MonoBehaviour {
 		return block;
 	}
 	
-	private Block generateStoneArchawy(Vector3 position, BlockDirection direction) {
+	private Block generateStoneArchway(Vector3 position, BlockDirection direction) {
 		Block block = new Block(BlockMaterial.stone, BlockType.stoneArchway, direction, position, totalLength);
 		blocks.Add(block.index, block);
 		
@@ -1127,7 +1127,7 @@ public class TempleMap : MonoBehaviour {
 		return block;
 	}
 	
-	private Block generateStoneSubRaod() {
+	private Block generateStoneSubRoad() {
 		generateStoneRoadStart(currentPosition, currentDirection);
 
 		Block block;
@@ -1136,7 +1136,7 @@ public class TempleMap : MonoBehaviour {
 			if (random.NextDouble() < 0.5) {
 				generateStoneGap(currentPosition, currentDirection);
 			} else {
-				generateStoneArchawy(currentPosition, currentDirection);
+				generateStoneArchway(currentPosition, currentDirection);
 			}
 			
 			block = generateStoneRoad(currentPosition, currentDirection);
@@ -1171,7 +1171,7 @@ public class TempleMap : MonoBehaviour {
 		return block;
 	}
 	
-	private Block generateStoneBridgeTrun(Vector3 position, BlockDirection direction) {
+	private Block generateStoneBridgeTurn(Vector3 position, BlockDirection direction) {
 		Block block;
 		double p = random.NextDouble();
 		if (p < 0.33) {
@@ -1322,16 +1322,16 @@ public class TempleMap : MonoBehaviour {
 				}
 			}
 			
-			GameObject test;
+			GameObject cell;
 			if (rotate == 180) {
-				test = Instantiate(model, currentPosition + distance, 
+				cell = Instantiate(model, currentPosition + distance, 
 				                   Helper.directionToRotate(Helper.oppositeDirection(direction)));
 			} else {
-				test = Instantiate(model, currentPosition + distance, 
+				cell = Instantiate(model, currentPosition + distance, 
 				                   Helper.directionToRotate(direction));
 			}
 			
-			b.cells.Add(test);
+			b.cells.Add(cell);
 		}
 		
 		if (b.type == BlockType.left) {
