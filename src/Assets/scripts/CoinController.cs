@@ -23,7 +23,7 @@ public class CoinController : MonoBehaviour
 		this.moveToCoin = false;
 		this.coinPosition = new Vector2 (30, Camera.main.pixelHeight - 20);
 		this.soundController = Camera.main.gameObject.GetComponent<SoundController> ();
-		this.runner = GameObject.FindGameObjectWithTag ("runner");
+		this.runner = GameObject.FindGameObjectWithTag (Constants.Runner_tag);
 		this.runnerController = runner.GetComponent<RunnerController> ();
 		this.powerupController = runner.GetComponent<PowerupController> ();
 		transform.Rotate (rotation * (index % 12) * 30);

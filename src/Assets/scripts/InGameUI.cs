@@ -32,7 +32,7 @@ public class InGameUI : MonoBehaviour
         templeMap = Camera.main.GetComponent<TempleMap>();
         soundController = Camera.main.gameObject.GetComponent<SoundController>();
 
-        runner = GameObject.FindGameObjectWithTag("runner");
+        runner = GameObject.FindGameObjectWithTag(Constants.Runner_tag);
         runnerController = runner.GetComponent<RunnerController>();
 
         resumeTime = 0;

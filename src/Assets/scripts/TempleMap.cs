@@ -109,7 +109,7 @@ public class TempleMap : MonoBehaviour {
 	}
 	
 	private void initTempleMap() {
-		GameObject runner = GameObject.FindGameObjectWithTag("runner");
+		GameObject runner = GameObject.FindGameObjectWithTag(Constants.Runner_tag);
 		runnerController = runner.GetComponent<RunnerController>();
 		powerupController = runner.GetComponent<PowerupController>();
 		
