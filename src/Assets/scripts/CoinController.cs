@@ -35,11 +35,11 @@ public class CoinController : MonoBehaviour
 		if (!moveToRunner && !moveToCoin) {
 			transform.Rotate (rotation * Time.deltaTime * 60 * 5);
 		}
-		float mind = 1.5f;//ordinary min distance to runner
+		float minDistance = 1.5f;//ordinary min distance to runner
 		if (powerupController.isMagnetOn) {
-			mind = 20;
+			minDistance = 20;
 		}
-		if (!moveToCoin && Vector3.Distance (runner.transform.position, transform.position) <= mind) {
+		if (!moveToCoin && Vector3.Distance (runner.transform.position, transform.position) <= minDistance) {
 			moveToRunner = true;
 		}
 		if (!moveToCoin && Vector3.Distance (runner.transform.position, transform.position) <= 1.2) {
