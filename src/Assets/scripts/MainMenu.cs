@@ -5,8 +5,8 @@ using UnityEngine.UI;
 
 public class MainMenu : MonoBehaviour
 {
-    private readonly float yAngelMin = 140;
-    private readonly float yAngelMax = 220;
+    private readonly float yAngleMin = 140;
+    private readonly float yAngleMax = 220;
     private readonly float rotateStepInit = 0.2f;
 
     public static int globalRunnerIndex;
@@ -36,15 +36,15 @@ public class MainMenu : MonoBehaviour
     public Text statsTotalGames;
     public Text statsTotalCoins;
 
-    private Vector3 start1;
-    private Vector3 end1;
+    private Vector3 moveStart;
+    private Vector3 moveEnd;
     private float speed;
     private float distance;
     private float startTime;
     private bool stageMove;
     private bool stageRotate;
     private Vector3 rotateCenter;
-    private float yAngel;
+    private float yAngle;
     private float rotateStep;
     private GameObject[] monsters;
     private SoundController soundController;
@@ -93,15 +93,15 @@ public class MainMenu : MonoBehaviour
             runnerAnimators[i] = runners[i].GetComponent<Animator>();
         }
 
-        start1 = transform.position;
-        end1 = new Vector3(0, 4, -2);
+        moveStart = transform.position;
+        moveEnd = new Vector3(0, 4, -2);
         speed = 3;
-        distance = Vector3.Distance(start1, end1);
+        distance = Vector3.Distance(moveStart, moveEnd);
         startTime = Time.time;
         stageMove = true;
         stageRotate = false;
         rotateCenter = new Vector3(0, 0, -15);
-        yAngel = 180;
+        yAngle = 180;
         rotateStep = rotateStepInit;
         monsters = GameObject.FindGameObjectsWithTag("monster");
         soundController = Camera.main.gameObject.GetComponent<SoundController>();
@@ -125,10 +125,10 @@ public class MainMenu : MonoBehaviour
         {
             float elapsedTime = (Time.time - startTime) * speed;
             float fractionOfSpace = elapsedTime / distance;
-            transform.position = Vector3.Lerp(start1, end1, fractionOfSpace);
+            transform.position = Vector3.Lerp(moveStart, moveEnd, fractionOfSpace);
 
             Camera.main.transform.LookAt(rotateCenter);
-            if (Vector3.Distance(transform.position, end1) < 0.01)
+            if (Vector3.Distance(transform.position, moveEnd) < 0.01)
             {
                 stageMove = false;
                 stageRotate = true;
@@ -139,14 +139,14 @@ public class MainMenu : MonoBehaviour
 
         if (stageRotate)
         {
-            yAngel = yAngel + rotateStep;
+            yAngle = yAngle + rotateStep;
             Camera.main.transform.RotateAround(rotateCenter, Vector3.up, rotateStep / 3);
             Camera.main.transform.LookAt(rotateCenter);
-            if (yAngel > yAngelMax)
+            if (yAngle > yAngleMax)
             {
                 rotateStep = -rotateStepInit;
             }
-            if (yAngel < yAngelMin)
+            if (yAngle < yAngleMin)
             {
                 rotateStep = rotateStepInit;
             }
@@ -348,14 +348,14 @@ public class MainMenu : MonoBehaviour
     {
         storeTotalCoinText.text = "" + PlayerPrefs.GetInt(Constants.Key_coinCount, 0);
 
-        int[] magnetText = PowerupController.getTextForStore();
-        storeMagnetTimeText.text = "" + magnetText[0];
-        storeMagnetCoinText.text = "" + magnetText[1];
-        storeInvincibleTimeText.text = "" + magnetText[2];
-        storeInvincibleCoinText.text = "" + magnetText[3];
+        int[] storeText = PowerupController.getTextForStore();
+        storeMagnetTimeText.text = "" + storeText[0];
+        storeMagnetCoinText.text = "" + storeText[1];
+        storeInvincibleTimeText.text = "" + storeText[2];
+        storeInvincibleCoinText.text = "" + storeText[3];
 
-        int magnetLevel = magnetText[4];
-        int invincibleLevel = magnetText[5];
+        int magnetLevel = storeText[4];
+        int invincibleLevel = storeText[5];
         for (int i = 1; i <= 4; i++)
         {
             magnetLevels[i - 1].gameObject.SetActive(false);
