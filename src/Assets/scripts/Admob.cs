@@ -16,7 +16,7 @@ public class Admob : MonoBehaviour
 	private static readonly string unityAdIdGoogle = "YOUR_UNITY_GAME_ID";
 	public static readonly int interstisialShowTimePeriod = 30;//seconds
 	private static bool interstisialLoaded = false;
-	public static bool rewardVideolLoaded = false;
+	public static bool rewardVideoLoaded = false;
 	public static bool toReward = false;
 	private static float interstisialShowTime = 0;
 	public static readonly string rewardedVideoPlacementId = "rewardedVideo";
@@ -34,8 +34,8 @@ public class Admob : MonoBehaviour
 			AndroidAdMobController.Instance.OnInterstitialLoaded += OnInterstisialsLoaded;
 			AndroidAdMobController.Instance.OnInterstitialOpened += OnInterstisialsOpened;
 			AndroidAdMobController.Instance.OnRewardedVideoLoaded += OnRewardVideoLoaded;
-			AndroidAdMobController.Instance.OnRewardedVideoAdOpened += OnRewardVideoOpend;
-			AndroidAdMobController.Instance.OnRewarded += OnReawrd;
+			AndroidAdMobController.Instance.OnRewardedVideoAdOpened += OnRewardVideoOpened;
+			AndroidAdMobController.Instance.OnRewarded += OnReward;
 		}
 			
 		if (!Advertisement.isInitialized) {
@@ -46,7 +46,7 @@ public class Admob : MonoBehaviour
 	void Start ()
 	{
 		interstisialLoaded = false;
-		rewardVideolLoaded = false;
+		rewardVideoLoaded = false;
 		toReward = false;
 		AndroidAdMobController.Instance.LoadInterstitialAd ();
 		AndroidAdMobController.Instance.LoadRewardedVideo ();
@@ -159,16 +159,16 @@ public class Admob : MonoBehaviour
 
 	static void OnRewardVideoLoaded ()
 	{
-		rewardVideolLoaded = true;
+		rewardVideoLoaded = true;
 	}
 
-	static void OnRewardVideoOpend ()
+	static void OnRewardVideoOpened ()
 	{
-		rewardVideolLoaded = false;
+		rewardVideoLoaded = false;
 		AndroidAdMobController.Instance.LoadRewardedVideo ();
 	}
 
-	static void OnReawrd (string item, int count)
+	static void OnReward (string item, int count)
 	{
 		toReward = true;
 	}

@@ -171,7 +171,7 @@ public class MainMenu : MonoBehaviour
 
     private void updateAdmobReward()
     {
-        if (Admob.rewardVideolLoaded)
+        if (Admob.rewardVideoLoaded)
         {
             rewardCoinBox.SetActive(true);
         }
