@@ -286,14 +286,14 @@ public class PowerupController : MonoBehaviour {
 
 	public static int[] getTextForStore () {
 		int magnetLevel = PlayerPrefs.GetInt (Key_magnet, 0);
-		int invinibleLevel = PlayerPrefs.GetInt (Key_invincible, 0);
+		int invincibleLevel = PlayerPrefs.GetInt (Key_invincible, 0);
 
 		int magnetTime = magnetLastTimeInit + magnetLevel * magnetLastTimeStep;
-		int invincibleTime = invincibleLastTimeInit + invinibleLevel * invincibleLastTimeStep;
+		int invincibleTime = invincibleLastTimeInit + invincibleLevel * invincibleLastTimeStep;
 
 		return new int[] {magnetTime + magnetLastTimeStep, magnetLevelCoins[magnetLevel + 1], 
-			invincibleTime + invincibleLastTimeStep, invincibleLevelCoins[invinibleLevel + 1],
-			magnetLevel, invinibleLevel};
+			invincibleTime + invincibleLastTimeStep, invincibleLevelCoins[invincibleLevel + 1],
+			magnetLevel, invincibleLevel};
 	}
 
 	public static void reset () {
