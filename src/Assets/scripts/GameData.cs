@@ -2,11 +2,6 @@ using UnityEngine;
 
 public class GameData : MonoBehaviour
 {
-
-	public GameData ()
-	{
-	}
-
 	void Start ()
 	{
 		
