@@ -538,13 +538,13 @@ public class TempleMap : MonoBehaviour {
 			}
 		} else {
 			if (block.length >= 10) {
-				Vector3 distance = -Helper.directionToOffset(direction) * (float)block.length / 10;
+				Vector3 distance = -Helper.directionToOffset(direction) * block.length / 10;
 				if (blocks.ContainsKey(block.index - 1) &&
 				    Helper.isTurnBlock(blocks[block.index-1].type)) {
-					distance = Helper.directionToOffset(direction) * (float)block.length / 5;
+					distance = Helper.directionToOffset(direction) * block.length / 5;
 				} else if (blocks.ContainsKey(block.index - 2) &&
 				           Helper.isTurnBlock(blocks[block.index-2].type)) {
-					distance = Helper.directionToOffset(direction) * (float)block.length / 10;
+					distance = Helper.directionToOffset(direction) * block.length / 10;
 				}
 
 				if (random.NextDouble() < 0.8) {
