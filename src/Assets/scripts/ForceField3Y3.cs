@@ -16,8 +16,7 @@ public class ForceField3Y3 : MonoBehaviour
 		this.sphereRadius = 1.8f;
 		this.sphereCenter = transform.position;
 		this.sphere = GameObject.CreatePrimitive (PrimitiveType.Sphere);
-		float sc = sphereRadius;
-		this.sphere.transform.localScale = new Vector3 (sc, sc, sc);
+		this.sphere.transform.localScale = new Vector3 (sphereRadius, sphereRadius, sphereRadius);
 		this.sphere.transform.position = sphereCenter;
 		this.sphere.GetComponent<Renderer> ().shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
 		this.sphere.GetComponent<Renderer> ().receiveShadows = false;
